@@ -1,11 +1,9 @@
-using Esave;
 using System.Runtime.ExceptionServices;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Android;
-using UnityEngine.Networking;
 using System.Globalization;
 
 public partial class stateMachine : MonoBehaviour

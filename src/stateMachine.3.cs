@@ -1,41 +1,43 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using System.Globalization;
-using ESaveFunctions;
 using System;
-using ConfigWm2;
-using MelvalioConfig;
-using static DataWm2;
 
 public partial class stateMachine : MonoBehaviour
 {
-    private void ApplyCommand(string command, string initMsg, string dataResponseOK, string responseMsg, string errorMsg, int timeout, int timeoutResponse, bool restartApp)
+    private void ApplyCommand(string commandString, string firstMessage, string messageToApply, string onMsgApplied, string onMsgFailed, int timeOut, int tries, bool rebootApp = false)
     {
+        if (_capturingCommand)
+        {
+            SendMessageToDevice(commandString);
+            return;
+        }
         GameObject mensaje = Instantiate(messageCanvasGo, new Vector2(0, 0), Quaternion.identity) as GameObject;
 
-        SendMessageToDevice(command);
+        SendMessageToDevice(commandString);
         MessageCanvas messageCanvas = mensaje.GetComponent<MessageCanvas>();
-        messageCanvas.MessageText.text = initMsg;
-        messageCanvas.TimeOut = timeout;
+        messageCanvas.MessageText.text = firstMessage;
+        messageCanvas.TimeOut = timeOut;
+        bool replied = false;
         SubscribeToMessages((dato) => {
+            replied = true;
             messageCanvas.TimeOut = 0;
             GameObject mensajee = Instantiate(messageCanvasGo, new Vector2(0, 0), Quaternion.identity) as GameObject;
             MessageCanvas messageCanvasData = mensajee.GetComponent<MessageCanvas>();
-            messageCanvasData.TimeOut = timeoutResponse;
-            if (dato.Contains(dataResponseOK))
+            messageCanvasData.TimeOut = 3;
+            if (dato.Contains(messageToApply))
             {
                 messageCanvasData.BackgroundImage.color = UITheme.Success;
-                messageCanvasData.MessageText.text = responseMsg + dato;
+                messageCanvasData.MessageText.text = onMsgApplied + dato;
                 ProcesarDato(dato);
             }
             else
             {
                 messageCanvasData.BackgroundImage.color = UITheme.Error;
-                messageCanvasData.MessageText.text = errorMsg + dato;
+                messageCanvasData.MessageText.text = onMsgFailed + dato;
             }
-            if (restartApp)
+            if (rebootApp)
             {
                 mensajee.AddComponent<OnDestroyCallback>().OnDestroyed = () =>
                 {
@@ -43,6 +45,7 @@ public partial class stateMachine : MonoBehaviour
                 };
             }
         });
+        StartCoroutine(ResendWhileNoReply(commandString, messageCanvas, timeOut, tries, () => replied));
     }
 
     private void ProcesarDato(string dato)
@@ -51,77 +54,49 @@ public partial class stateMachine : MonoBehaviour
         {
             ShowOnlyCanvas(ConfigServerMenu_canvas);
             last_server_cfg = ParseServerCfg(dato);
-            configServerName_input.text = last_server_cfg.Srv;
-            configServerPort_input.text = last_server_cfg.Port.ToString();
-            configServerProtocol_dropdown.GetComponent<DropdownConValor>().SetValor(last_server_cfg.P);
+            ApplyServerToUI();
             ShowOnlyCanvas(lastCanvas);
         }
         else if (dato.Contains("+SERVICE_GET:"))
         {
             ShowOnlyCanvas(ConfigServiceMenu_canvas);
             last_service_cfg = ParseServiceCfg(dato);
-            configServiceApn_input.text = last_service_cfg.Apn;
-            configServiceUsr_input.text = last_service_cfg.Usr;
-            configServicePass_input.text = last_service_cfg.Pass;
-            configServiceMode_dropdown.GetComponent<DropdownConValor>().SetValor(last_service_cfg.Mode);
+            ApplyServiceToUI();
             ShowOnlyCanvas(lastCanvas);
         }
         else if (dato.Contains("+DEVICE_GET:"))
         {
             ShowOnlyCanvas(ConfigDeviceMenu_canvas);
             last_device_cfg = ParseDeviceCfg(dato);
-            configDeviceIgnOnTime_input.text = last_device_cfg.ignOnTime.ToString();
-            configDeviceIgnOffTime_input.text = last_device_cfg.ignOffTime.ToString();
-            configDeviceCornerAngle_input.text = last_device_cfg.cornerAngle.ToString();
-            configDeviceMaxSpeed_input.text = last_device_cfg.maxSpeed.ToString();
-            configDeviceSpeeding_input.text = last_device_cfg.speeding.ToString();
-            configDeviceSpeedingTr_input.text = last_device_cfg.speedingTr.ToString();
-            configDeviceWifiMode_dropdown.GetComponent<DropdownConValor>().SetValor(last_device_cfg.wifi);
-            configDeviceBluetoothMode_dropdown.GetComponent<DropdownConValor>().SetValor(last_device_cfg.bt);
+            ApplyDeviceToUI();
             ShowOnlyCanvas(lastCanvas);
         }
         else if (dato.Contains("+ACC_GET:"))
         {
             ShowOnlyCanvas(ConfigAccMenu_canvas);
             last_acc_cfg = ParseAccCfg(dato);
-            configAccTriggerValue_slider.value = last_acc_cfg.a;
-            configAccSensibilitiValue_slider.value = last_acc_cfg.d;
-            configAccSamplingTime_input.text = last_acc_cfg.t.ToString();
-            configAccRestTime_input.text = last_acc_cfg.t2.ToString();
-            configAccMode_dropdown.GetComponent<DropdownConValor>().SetValor(last_acc_cfg.on);
+            ApplyAccToUI();
             ShowOnlyCanvas(lastCanvas);
         }
         else if (dato.Contains("+FMS_GET:"))
         {
             ShowOnlyCanvas(ConfigFmsMenu_canvas);
             last_fms_cfg = ParseFmsCfg(dato);
-            configFmsMode_dropdown.GetComponent<DropdownConValor>().SetValor(last_fms_cfg.p);
-            configFmsRpm_input.text = last_fms_cfg.rpm.ToString();
-            configFmsTemp_input.text = last_fms_cfg.tmp.ToString();
-            if (last_fms_cfg.fcm == 1)
-                configFmsCalculateFuel_toggle.isOn = true;
-            else
-                configFmsCalculateFuel_toggle.isOn = false;
-            if (last_fms_cfg.ign == 1)
-                configFmsIgn_toggle.isOn = true;
-            else
-                configFmsIgn_toggle.isOn = false;
+            ApplyFmsToUI();
             ShowOnlyCanvas(lastCanvas);
         }
         else if (dato.Contains("+ONEWIRE_GET:"))
         {
             ShowOnlyCanvas(ConfigOneWireMenu_canvas);
             last_one_wire_cfg = ParseOneWireCfg(dato);
-            configOneWireMode_dropdown.GetComponent<DropdownConValor>().SetValor(last_one_wire_cfg.on);
-            configOneWireReportTime_input.text = last_one_wire_cfg.rTime.ToString();
-            configOneWireTempOffset_input.text = last_one_wire_cfg.offset.ToString();
+            ApplyOneWireToUI();
             ShowOnlyCanvas(lastCanvas);
         }
         else if (dato.Contains("+BT_GET:"))
         {
             ShowOnlyCanvas(ConfigBluetoothMenu_canvas);
             last_bluetooth_cfg = ParseBluetoothCfg(dato);
-            configBluetoothReportTime_input.text = last_bluetooth_cfg.rTime.ToString();
+            ApplyBluetoothToUI();
             ShowOnlyCanvas(lastCanvas);
         }
         else if (dato.StartsWith("+WHITELIST_GET:"))
@@ -182,20 +157,7 @@ public partial class stateMachine : MonoBehaviour
             lastCanvasIndex = configWifiChoose_dropdown.value;
             SelectSsidCanvas(0);
             last_wifi_sta1_cfg = ParseWifiStaCfg(dato);
-            configWifiStaSsid_input.text = last_wifi_sta1_cfg.ssid;
-            configWifiStaPassword_input.text = last_wifi_sta1_cfg.ps;
-            configWifiStaIp1_input.text = last_wifi_sta1_cfg.ips1.ToString();
-            configWifiStaIp2_input.text = last_wifi_sta1_cfg.ips2.ToString();
-            configWifiStaIp3_input.text = last_wifi_sta1_cfg.ips3.ToString();
-            configWifiStaIp4_input.text = last_wifi_sta1_cfg.ips4.ToString();
-            configWifiStaGw1_input.text = last_wifi_sta1_cfg.ipg1.ToString();
-            configWifiStaGw2_input.text = last_wifi_sta1_cfg.ipg2.ToString();
-            configWifiStaGw3_input.text = last_wifi_sta1_cfg.ipg3.ToString();
-            configWifiStaGw4_input.text = last_wifi_sta1_cfg.ipg4.ToString();
-            if (last_wifi_sta1_cfg.dhcp == 1)
-                configWifiDhcp_toggle.isOn = true;
-            else
-                configWifiDhcp_toggle.isOn = false;
+            ApplyWifiStaToUI(0);
             SelectSsidCanvas(lastCanvasIndex);
             ShowOnlyCanvas(lastCanvas);
         }
@@ -205,20 +167,7 @@ public partial class stateMachine : MonoBehaviour
             lastCanvasIndex = configWifiChoose_dropdown.value;
             SelectSsidCanvas(1);
             last_wifi_sta2_cfg = ParseWifiStaCfg(dato);
-            configWifiSta2Ssid_input.text = last_wifi_sta2_cfg.ssid;
-            configWifiSta2Password_input.text = last_wifi_sta2_cfg.ps;
-            configWifiSta2Ip1_input.text = last_wifi_sta2_cfg.ips1.ToString();
-            configWifiSta2Ip2_input.text = last_wifi_sta2_cfg.ips2.ToString();
-            configWifiSta2Ip3_input.text = last_wifi_sta2_cfg.ips3.ToString();
-            configWifiSta2Ip4_input.text = last_wifi_sta2_cfg.ips4.ToString();
-            configWifiSta2Gw1_input.text = last_wifi_sta2_cfg.ipg1.ToString();
-            configWifiSta2Gw2_input.text = last_wifi_sta2_cfg.ipg2.ToString();
-            configWifiSta2Gw3_input.text = last_wifi_sta2_cfg.ipg3.ToString();
-            configWifiSta2Gw4_input.text = last_wifi_sta2_cfg.ipg4.ToString();
-            if (last_wifi_sta2_cfg.dhcp == 1)
-                configWifiDhcp2_toggle.isOn = true;
-            else
-                configWifiDhcp2_toggle.isOn = false;
+            ApplyWifiStaToUI(1);
             SelectSsidCanvas(lastCanvasIndex);
             ShowOnlyCanvas(lastCanvas);
         }
@@ -228,20 +177,7 @@ public partial class stateMachine : MonoBehaviour
             lastCanvasIndex = configWifiChoose_dropdown.value;
             SelectSsidCanvas(2);
             last_wifi_sta3_cfg = ParseWifiStaCfg(dato);
-            configWifiSta3Ssid_input.text = last_wifi_sta3_cfg.ssid;
-            configWifiSta3Password_input.text = last_wifi_sta3_cfg.ps;
-            configWifiSta3Ip1_input.text = last_wifi_sta3_cfg.ips1.ToString();
-            configWifiSta3Ip2_input.text = last_wifi_sta3_cfg.ips2.ToString();
-            configWifiSta3Ip3_input.text = last_wifi_sta3_cfg.ips3.ToString();
-            configWifiSta3Ip4_input.text = last_wifi_sta3_cfg.ips4.ToString();
-            configWifiSta3Gw1_input.text = last_wifi_sta3_cfg.ipg1.ToString();
-            configWifiSta3Gw2_input.text = last_wifi_sta3_cfg.ipg2.ToString();
-            configWifiSta3Gw3_input.text = last_wifi_sta3_cfg.ipg3.ToString();
-            configWifiSta3Gw4_input.text = last_wifi_sta3_cfg.ipg4.ToString();
-            if (last_wifi_sta3_cfg.dhcp == 1)
-                configWifiDhcp3_toggle.isOn = true;
-            else
-                configWifiDhcp3_toggle.isOn = false;
+            ApplyWifiStaToUI(2);
             SelectSsidCanvas(lastCanvasIndex);
             ShowOnlyCanvas(lastCanvas);
         }
@@ -251,20 +187,7 @@ public partial class stateMachine : MonoBehaviour
             lastCanvasIndex = configWifiChoose_dropdown.value;
             SelectSsidCanvas(3);
             last_wifi_sta4_cfg = ParseWifiStaCfg(dato);
-            configWifiSta4Ssid_input.text = last_wifi_sta4_cfg.ssid;
-            configWifiSta4Password_input.text = last_wifi_sta4_cfg.ps;
-            configWifiSta4Ip1_input.text = last_wifi_sta4_cfg.ips1.ToString();
-            configWifiSta4Ip2_input.text = last_wifi_sta4_cfg.ips2.ToString();
-            configWifiSta4Ip3_input.text = last_wifi_sta4_cfg.ips3.ToString();
-            configWifiSta4Ip4_input.text = last_wifi_sta4_cfg.ips4.ToString();
-            configWifiSta4Gw1_input.text = last_wifi_sta4_cfg.ipg1.ToString();
-            configWifiSta4Gw2_input.text = last_wifi_sta4_cfg.ipg2.ToString();
-            configWifiSta4Gw3_input.text = last_wifi_sta4_cfg.ipg3.ToString();
-            configWifiSta4Gw4_input.text = last_wifi_sta4_cfg.ipg4.ToString();
-            if (last_wifi_sta4_cfg.dhcp == 1)
-                configWifiDhcp4_toggle.isOn = true;
-            else
-                configWifiDhcp4_toggle.isOn = false;
+            ApplyWifiStaToUI(3);
             SelectSsidCanvas(lastCanvasIndex);
             ShowOnlyCanvas(lastCanvas);
         }
@@ -274,20 +197,7 @@ public partial class stateMachine : MonoBehaviour
             lastCanvasIndex = configWifiChoose_dropdown.value;
             SelectSsidCanvas(4);
             last_wifi_sta5_cfg = ParseWifiStaCfg(dato);
-            configWifiSta5Ssid_input.text = last_wifi_sta5_cfg.ssid;
-            configWifiSta5Password_input.text = last_wifi_sta5_cfg.ps;
-            configWifiSta5Ip1_input.text = last_wifi_sta5_cfg.ips1.ToString();
-            configWifiSta5Ip2_input.text = last_wifi_sta5_cfg.ips2.ToString();
-            configWifiSta5Ip3_input.text = last_wifi_sta5_cfg.ips3.ToString();
-            configWifiSta5Ip4_input.text = last_wifi_sta5_cfg.ips4.ToString();
-            configWifiSta5Gw1_input.text = last_wifi_sta5_cfg.ipg1.ToString();
-            configWifiSta5Gw2_input.text = last_wifi_sta5_cfg.ipg2.ToString();
-            configWifiSta5Gw3_input.text = last_wifi_sta5_cfg.ipg3.ToString();
-            configWifiSta5Gw4_input.text = last_wifi_sta5_cfg.ipg4.ToString();
-            if (last_wifi_sta5_cfg.dhcp == 1)
-                configWifiDhcp5_toggle.isOn = true;
-            else
-                configWifiDhcp5_toggle.isOn = false;
+            ApplyWifiStaToUI(4);
             SelectSsidCanvas(lastCanvasIndex);
             ShowOnlyCanvas(lastCanvas);
         }
@@ -297,20 +207,7 @@ public partial class stateMachine : MonoBehaviour
             lastCanvasIndex = configWifiChoose_dropdown.value;
             SelectSsidCanvas(5);
             last_wifi_sta6_cfg = ParseWifiStaCfg(dato);
-            configWifiSta6Ssid_input.text = last_wifi_sta6_cfg.ssid;
-            configWifiSta6Password_input.text = last_wifi_sta6_cfg.ps;
-            configWifiSta6Ip1_input.text = last_wifi_sta6_cfg.ips1.ToString();
-            configWifiSta6Ip2_input.text = last_wifi_sta6_cfg.ips2.ToString();
-            configWifiSta6Ip3_input.text = last_wifi_sta6_cfg.ips3.ToString();
-            configWifiSta6Ip4_input.text = last_wifi_sta6_cfg.ips4.ToString();
-            configWifiSta6Gw1_input.text = last_wifi_sta6_cfg.ipg1.ToString();
-            configWifiSta6Gw2_input.text = last_wifi_sta6_cfg.ipg2.ToString();
-            configWifiSta6Gw3_input.text = last_wifi_sta6_cfg.ipg3.ToString();
-            configWifiSta6Gw4_input.text = last_wifi_sta6_cfg.ipg4.ToString();
-            if (last_wifi_sta6_cfg.dhcp == 1)
-                configWifiDhcp6_toggle.isOn = true;
-            else
-                configWifiDhcp6_toggle.isOn = false;
+            ApplyWifiStaToUI(5);
             SelectSsidCanvas(lastCanvasIndex);
             ShowOnlyCanvas(lastCanvas);
         }
@@ -320,13 +217,8 @@ public partial class stateMachine : MonoBehaviour
             lastCanvasIndex = configWifiChoose_dropdown.value;
             SelectSsidCanvas(6);
             last_wifi_ap_cfg = ParseWifiApCfg(dato);
-            configWifiApSsid_input.text = last_wifi_ap_cfg.ap;
-            configWifiApPassword_input.text = last_wifi_ap_cfg.pa;
-            configWifiApIp1_input.text = last_wifi_ap_cfg.ip1.ToString();
-            configWifiApIp2_input.text = last_wifi_ap_cfg.ip2.ToString();
-            configWifiApIp3_input.text = last_wifi_ap_cfg.ip3.ToString();
-            configWifiApIp4_input.text = last_wifi_ap_cfg.ip4.ToString();
-            lastCanvasIndex = configWifiChoose_dropdown.value;
+            ApplyWifiApToUI();
+            SelectSsidCanvas(lastCanvasIndex);
             ShowOnlyCanvas(lastCanvas);
         }
         else if (dato.Contains("+AGNSS_GET:"))

@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Networking;
 
 public partial class stateMachine : MonoBehaviour
 {
@@ -425,6 +424,182 @@ public partial class stateMachine : MonoBehaviour
         catch (System.Exception e)
         {
             Debug.LogWarning("[ApplyUI] Outputs: " + e.Message);
+        }
+    }
+
+    void ApplyServerToUI()
+    {
+        configServerName_input.text = last_server_cfg.Srv;
+        configServerPort_input.text = last_server_cfg.Port.ToString();
+        configServerProtocol_dropdown.GetComponent<DropdownConValor>().SetValor(last_server_cfg.P);
+    }
+
+    void ApplyServiceToUI()
+    {
+        configServiceApn_input.text = last_service_cfg.Apn;
+        configServiceUsr_input.text = last_service_cfg.Usr;
+        configServicePass_input.text = last_service_cfg.Pass;
+        configServiceMode_dropdown.GetComponent<DropdownConValor>().SetValor(last_service_cfg.Mode);
+    }
+
+    void ApplyDeviceToUI()
+    {
+        configDeviceIgnOnTime_input.text = last_device_cfg.ignOnTime.ToString();
+        configDeviceIgnOffTime_input.text = last_device_cfg.ignOffTime.ToString();
+        configDeviceCornerAngle_input.text = last_device_cfg.cornerAngle.ToString();
+        configDeviceMaxSpeed_input.text = last_device_cfg.maxSpeed.ToString();
+        configDeviceSpeeding_input.text = last_device_cfg.speeding.ToString();
+        configDeviceSpeedingTr_input.text = last_device_cfg.speedingTr.ToString();
+        configDeviceWifiMode_dropdown.GetComponent<DropdownConValor>().SetValor(last_device_cfg.wifi);
+        configDeviceBluetoothMode_dropdown.GetComponent<DropdownConValor>().SetValor(last_device_cfg.bt);
+    }
+
+    void ApplyAccToUI()
+    {
+        configAccTriggerValue_slider.value = last_acc_cfg.a;
+        configAccSensibilitiValue_slider.value = last_acc_cfg.d;
+        configAccSamplingTime_input.text = last_acc_cfg.t.ToString();
+        configAccRestTime_input.text = last_acc_cfg.t2.ToString();
+        configAccMode_dropdown.GetComponent<DropdownConValor>().SetValor(last_acc_cfg.on);
+    }
+
+    void ApplyFmsToUI()
+    {
+        configFmsMode_dropdown.GetComponent<DropdownConValor>().SetValor(last_fms_cfg.p);
+        configFmsRpm_input.text = last_fms_cfg.rpm.ToString();
+        configFmsTemp_input.text = last_fms_cfg.tmp.ToString();
+        if (last_fms_cfg.fcm == 1)
+            configFmsCalculateFuel_toggle.isOn = true;
+        else
+            configFmsCalculateFuel_toggle.isOn = false;
+        if (last_fms_cfg.ign == 1)
+            configFmsIgn_toggle.isOn = true;
+        else
+            configFmsIgn_toggle.isOn = false;
+    }
+
+    void ApplyOneWireToUI()
+    {
+        configOneWireMode_dropdown.GetComponent<DropdownConValor>().SetValor(last_one_wire_cfg.on);
+        configOneWireReportTime_input.text = last_one_wire_cfg.rTime.ToString();
+        configOneWireTempOffset_input.text = last_one_wire_cfg.offset.ToString();
+    }
+
+    void ApplyBluetoothToUI()
+    {
+        configBluetoothReportTime_input.text = last_bluetooth_cfg.rTime.ToString();
+    }
+
+    void ApplyWifiApToUI()
+    {
+        configWifiApSsid_input.text = last_wifi_ap_cfg.ap;
+        configWifiApPassword_input.text = last_wifi_ap_cfg.pa;
+        configWifiApIp1_input.text = last_wifi_ap_cfg.ip1.ToString();
+        configWifiApIp2_input.text = last_wifi_ap_cfg.ip2.ToString();
+        configWifiApIp3_input.text = last_wifi_ap_cfg.ip3.ToString();
+        configWifiApIp4_input.text = last_wifi_ap_cfg.ip4.ToString();
+    }
+
+    void ApplyWifiStaToUI(int station)
+    {
+        switch (station)
+        {
+            case 0:
+                configWifiStaSsid_input.text = last_wifi_sta1_cfg.ssid;
+                configWifiStaPassword_input.text = last_wifi_sta1_cfg.ps;
+                configWifiStaIp1_input.text = last_wifi_sta1_cfg.ips1.ToString();
+                configWifiStaIp2_input.text = last_wifi_sta1_cfg.ips2.ToString();
+                configWifiStaIp3_input.text = last_wifi_sta1_cfg.ips3.ToString();
+                configWifiStaIp4_input.text = last_wifi_sta1_cfg.ips4.ToString();
+                configWifiStaGw1_input.text = last_wifi_sta1_cfg.ipg1.ToString();
+                configWifiStaGw2_input.text = last_wifi_sta1_cfg.ipg2.ToString();
+                configWifiStaGw3_input.text = last_wifi_sta1_cfg.ipg3.ToString();
+                configWifiStaGw4_input.text = last_wifi_sta1_cfg.ipg4.ToString();
+                if (last_wifi_sta1_cfg.dhcp == 1)
+                    configWifiDhcp_toggle.isOn = true;
+                else
+                    configWifiDhcp_toggle.isOn = false;
+                break;
+            case 1:
+                configWifiSta2Ssid_input.text = last_wifi_sta2_cfg.ssid;
+                configWifiSta2Password_input.text = last_wifi_sta2_cfg.ps;
+                configWifiSta2Ip1_input.text = last_wifi_sta2_cfg.ips1.ToString();
+                configWifiSta2Ip2_input.text = last_wifi_sta2_cfg.ips2.ToString();
+                configWifiSta2Ip3_input.text = last_wifi_sta2_cfg.ips3.ToString();
+                configWifiSta2Ip4_input.text = last_wifi_sta2_cfg.ips4.ToString();
+                configWifiSta2Gw1_input.text = last_wifi_sta2_cfg.ipg1.ToString();
+                configWifiSta2Gw2_input.text = last_wifi_sta2_cfg.ipg2.ToString();
+                configWifiSta2Gw3_input.text = last_wifi_sta2_cfg.ipg3.ToString();
+                configWifiSta2Gw4_input.text = last_wifi_sta2_cfg.ipg4.ToString();
+                if (last_wifi_sta2_cfg.dhcp == 1)
+                    configWifiDhcp2_toggle.isOn = true;
+                else
+                    configWifiDhcp2_toggle.isOn = false;
+                break;
+            case 2:
+                configWifiSta3Ssid_input.text = last_wifi_sta3_cfg.ssid;
+                configWifiSta3Password_input.text = last_wifi_sta3_cfg.ps;
+                configWifiSta3Ip1_input.text = last_wifi_sta3_cfg.ips1.ToString();
+                configWifiSta3Ip2_input.text = last_wifi_sta3_cfg.ips2.ToString();
+                configWifiSta3Ip3_input.text = last_wifi_sta3_cfg.ips3.ToString();
+                configWifiSta3Ip4_input.text = last_wifi_sta3_cfg.ips4.ToString();
+                configWifiSta3Gw1_input.text = last_wifi_sta3_cfg.ipg1.ToString();
+                configWifiSta3Gw2_input.text = last_wifi_sta3_cfg.ipg2.ToString();
+                configWifiSta3Gw3_input.text = last_wifi_sta3_cfg.ipg3.ToString();
+                configWifiSta3Gw4_input.text = last_wifi_sta3_cfg.ipg4.ToString();
+                if (last_wifi_sta3_cfg.dhcp == 1)
+                    configWifiDhcp3_toggle.isOn = true;
+                else
+                    configWifiDhcp3_toggle.isOn = false;
+                break;
+            case 3:
+                configWifiSta4Ssid_input.text = last_wifi_sta4_cfg.ssid;
+                configWifiSta4Password_input.text = last_wifi_sta4_cfg.ps;
+                configWifiSta4Ip1_input.text = last_wifi_sta4_cfg.ips1.ToString();
+                configWifiSta4Ip2_input.text = last_wifi_sta4_cfg.ips2.ToString();
+                configWifiSta4Ip3_input.text = last_wifi_sta4_cfg.ips3.ToString();
+                configWifiSta4Ip4_input.text = last_wifi_sta4_cfg.ips4.ToString();
+                configWifiSta4Gw1_input.text = last_wifi_sta4_cfg.ipg1.ToString();
+                configWifiSta4Gw2_input.text = last_wifi_sta4_cfg.ipg2.ToString();
+                configWifiSta4Gw3_input.text = last_wifi_sta4_cfg.ipg3.ToString();
+                configWifiSta4Gw4_input.text = last_wifi_sta4_cfg.ipg4.ToString();
+                if (last_wifi_sta4_cfg.dhcp == 1)
+                    configWifiDhcp4_toggle.isOn = true;
+                else
+                    configWifiDhcp4_toggle.isOn = false;
+                break;
+            case 4:
+                configWifiSta5Ssid_input.text = last_wifi_sta5_cfg.ssid;
+                configWifiSta5Password_input.text = last_wifi_sta5_cfg.ps;
+                configWifiSta5Ip1_input.text = last_wifi_sta5_cfg.ips1.ToString();
+                configWifiSta5Ip2_input.text = last_wifi_sta5_cfg.ips2.ToString();
+                configWifiSta5Ip3_input.text = last_wifi_sta5_cfg.ips3.ToString();
+                configWifiSta5Ip4_input.text = last_wifi_sta5_cfg.ips4.ToString();
+                configWifiSta5Gw1_input.text = last_wifi_sta5_cfg.ipg1.ToString();
+                configWifiSta5Gw2_input.text = last_wifi_sta5_cfg.ipg2.ToString();
+                configWifiSta5Gw3_input.text = last_wifi_sta5_cfg.ipg3.ToString();
+                configWifiSta5Gw4_input.text = last_wifi_sta5_cfg.ipg4.ToString();
+                if (last_wifi_sta5_cfg.dhcp == 1)
+                    configWifiDhcp5_toggle.isOn = true;
+                else
+                    configWifiDhcp5_toggle.isOn = false;
+                break;
+            case 5:
+                configWifiSta6Ssid_input.text = last_wifi_sta6_cfg.ssid;
+                configWifiSta6Password_input.text = last_wifi_sta6_cfg.ps;
+                configWifiSta6Ip1_input.text = last_wifi_sta6_cfg.ips1.ToString();
+                configWifiSta6Ip2_input.text = last_wifi_sta6_cfg.ips2.ToString();
+                configWifiSta6Ip3_input.text = last_wifi_sta6_cfg.ips3.ToString();
+                configWifiSta6Ip4_input.text = last_wifi_sta6_cfg.ips4.ToString();
+                configWifiSta6Gw1_input.text = last_wifi_sta6_cfg.ipg1.ToString();
+                configWifiSta6Gw2_input.text = last_wifi_sta6_cfg.ipg2.ToString();
+                configWifiSta6Gw3_input.text = last_wifi_sta6_cfg.ipg3.ToString();
+                configWifiSta6Gw4_input.text = last_wifi_sta6_cfg.ipg4.ToString();
+                if (last_wifi_sta6_cfg.dhcp == 1)
+                    configWifiDhcp6_toggle.isOn = true;
+                else
+                    configWifiDhcp6_toggle.isOn = false;
+                break;
         }
     }
 

@@ -464,16 +464,41 @@ public partial class stateMachine : MonoBehaviour
 
     public enum ProgramStates
     {
-        MAIN_MENU,
-        SCAN_DEVICES,
-        IDR_CONFIG,
+        MainMenu,
+        ScanDevices,
+        IDRMainMenu,
+        IDRImeiConfig,
+        IDRTimesConfig,
+        IDRWifiConfig,
+        CommandMenu,
+        PasswordChangeMenu,
+        ShowDataMenu,
+        ShowBasDataMenu,
+        ShowFmsDataMenu,
+        ShowTmpDataMenu,
+        ConfigurationMenu,
+        ServerConfig,
+        ServiceConfig,
+        DeviceConfig,
+        AccConfig,
+        CanBusConfig,
+        WiFiConfig,
+        OneWireConfig,
+        BluetoothConfig,
+        WhiteListConfig,
+        AGNSSConfig,
+        FotaGsmConfig,
+        FotaWifiConfig,
+        OutputsConfig,
     }
 
-    private ProgramStates _programState = ProgramStates.MAIN_MENU;
+    private ProgramStates _programState = ProgramStates.MainMenu;
 
     public enum MainMenuStates
     {
-        MAIN_MENU,
+        MainMenu,
+        GettingData,
+        SendingData,
         SHOW_DATA_MENU,
         PASSWORD_CHANGE_MENU,
         SHOW_DATA_BAS_MENU,
@@ -503,7 +528,7 @@ public partial class stateMachine : MonoBehaviour
         CONFIG_OUTPUTS_MENU,
     }
 
-    private MainMenuStates _mainMenuState = MainMenuStates.MAIN_MENU;
+    private MainMenuStates _mainMenuState = MainMenuStates.MainMenu;
 
     // Lista de todos los canvas
     private List<GameObject> menuCanvases;
