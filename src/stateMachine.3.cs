@@ -36,6 +36,7 @@ public partial class stateMachine : MonoBehaviour
             {
                 messageCanvasData.BackgroundImage.color = UITheme.Error;
                 messageCanvasData.MessageText.text = onMsgFailed + dato;
+                ProcesarDato(dato);
             }
             if (rebootApp)
             {

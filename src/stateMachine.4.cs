@@ -270,6 +270,7 @@ public partial class stateMachine : MonoBehaviour
                 break;
             case ProgramStates.WiFiConfig:
                 ShowOnlyCanvas(ConfigWifiMenu_canvas);
+                SubscribeToMessages(dato => { ProcesarDato(dato); });
                 break;
             case ProgramStates.OneWireConfig:
                 ShowOnlyCanvas(ConfigOneWireMenu_canvas);

@@ -208,7 +208,11 @@ namespace UnityEngine
             foreach (var b in behaviours.Where(Runs)) Send(b, "Update");
             foreach (var b in behaviours.Where(Runs)) Send(b, "LateUpdate");
             foreach (var b in behaviours.Where(Runs))
-                b.coroutines.RemoveAll(c => c.Step());
+                b.coroutines.RemoveAll(c =>
+                {
+                    try { return c.Step(); }
+                    catch (Exception e) { Debug.LogError(e); return true; }
+                });
             var queue = destroyQueue.ToList();
             destroyQueue.Clear();
             foreach (var o in queue) Remove(o);
@@ -224,7 +228,8 @@ namespace UnityEngine
             var key = (c.GetType(), message);
             if (!messages.TryGetValue(key, out var method))
                 messages[key] = method = c.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-            method?.Invoke(c, null);
+            try { method?.Invoke(c, null); }
+            catch (TargetInvocationException e) { Debug.LogError(e.InnerException); }
         }
 
         static void Remove(Object o)
@@ -436,6 +441,7 @@ namespace UnityEngine
     {
         public static void Log(object message) => Console.WriteLine(message);
         public static void LogWarning(object message) => Console.WriteLine("[warning] " + message);
+        public static void LogError(object message) => Console.WriteLine("[error] " + message);
     }
 
     public static class JsonUtility
