@@ -32,6 +32,7 @@ public class SimulatedPeripheral
     public readonly string Name, Address;
     public readonly int Rssi;
     public bool Connected;
+    public readonly List<string> Received = new List<string>();
     internal Action<byte[]> Notify;
     internal Action OnDisconnected;
     string received = "";
@@ -55,6 +56,7 @@ public class SimulatedPeripheral
         {
             string command = received.Substring(0, end).Trim();
             received = received.Substring(end + Terminator.Length);
+            Received.Add(command);
             string reply = Answer(command);
             if (reply != null) Notify?.Invoke(Encoding.UTF8.GetBytes(reply));
         }

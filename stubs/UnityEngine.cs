@@ -168,7 +168,11 @@ namespace UnityEngine
         // A new, empty scene; the phone's folders under phoneDir (files/ and Download/).
         public static void Reset(string phoneDir)
         {
-            foreach (var o in objects) o.destroyed = true;
+            foreach (var o in objects)
+            {
+                o.destroyed = true;
+                o.components.ForEach(c => c.destroyed = true);
+            }
             objects.Clear();
             destroyQueue.Clear();
             pressed.Clear();

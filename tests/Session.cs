@@ -29,7 +29,7 @@ public class Session
         return output.ToString().Substring(start);
     }
 
-    public string Get(string name) => Run("get " + name).Trim().Substring(name.Length + 3);
+    public string Get(string name) => Run("get " + name).Split('\n').First(l => l.StartsWith(name + " = ")).Substring(name.Length + 3);
 
     public string Connect(string device) => Run("wait 1", "tap " + device, "wait 1");
 }
