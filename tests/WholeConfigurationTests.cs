@@ -1,0 +1,103 @@
+using System.IO;
+using Xunit;
+
+public class WholeConfigurationTests
+{
+    static Session Connected()
+    {
+        var s = new Session();
+        s.Connect("EVVAZO WM2 865432101234567");
+        return s;
+    }
+
+    [Fact]
+    public void ReadAllFillsEveryScreenAndReportsSuccess()
+    {
+        var s = Connected();
+        s.Tracker.Sections["SERVICE"]["apn"] = "apn.leida";
+        s.Tracker.Sections["WIFI_6"]["ssid"] = "sexta";
+        s.Tracker.Sections["OUTPUT_3"]["tr_on"] = "77";
+        s.Tracker.Whitelist.Add("AA:BB:CC:DD:EE:FF");
+        s.Run("tap readFromDeviceConfigButton", "wait 1");
+        Assert.StartsWith("Leyendo ", s.Get("ProgressText"));
+        s.Run("wait 4");
+        Assert.Contains("message: Configuración leída con éxito.", s.Run("show"));
+        Assert.Equal("apn.leida", s.Get("configServiceApn_input"));
+        Assert.Equal("sexta", s.Get("configWifiSta6Ssid_input"));
+        Assert.Equal("77", s.Get("configOutput3TrOn_input"));
+        Assert.Equal("-34.603722", s.Get("configAGNSSLat_input"));
+        Assert.Equal("C4:DE:E2:20:00:01 | AA:BB:CC:DD:EE:FF", s.Get("whitelistContent"));
+    }
+
+    [Fact]
+    public void ReadAllListsAStepWithoutReplyAsFailed()
+    {
+        var s = Connected();
+        s.Tracker.Sections.Remove("FOTA_GSM");
+        s.Run("tap readFromDeviceConfigButton", "wait 12");
+        Assert.Contains("message: Lectura completada con errores. | No se pudo obtener: FOTA GSM", s.Run("show"));
+        Assert.Equal("/fw/wm2.bin", s.Get("configFotaWifiPath_input"));
+    }
+
+    [Fact]
+    public void SendAllLeavesTheDeviceHoldingTheChangedFields()
+    {
+        var s = Connected();
+        s.Run("tap readFromDeviceConfigButton", "wait 5", "tap changeConfigButton");
+        s.Run("tap configDeviceButton", "type configDeviceIgnOnTime_input 30", "back");
+        s.Run("tap configWiFiButton", "pick configWifiChoose_dropdown 1", "type configWifiSta2Ssid_input segunda", "back");
+        s.Run("tap configOutputsButton", "type configOutput1SecOn_input 8", "back", "back");
+        s.Run("tap sendToDeviceConfigButton", "wait 1");
+        Assert.StartsWith("Enviando ", s.Get("ProgressText"));
+        s.Run("wait 1");
+        Assert.Contains("message: Configuración enviada con éxito.", s.Run("show"));
+        Assert.Equal("30", s.Tracker.Sections["DEVICE"]["ignOnTime"]);
+        Assert.Equal("segunda", s.Tracker.Sections["WIFI_2"]["ssid"]);
+        Assert.Equal("8", s.Tracker.Sections["OUTPUT_1"]["secOn"]);
+        Assert.Equal("agnss.example.com", s.Tracker.Sections["AGNSS"]["srvA"]);
+    }
+
+    [Fact]
+    public void SendAllListsASectionItsScreenRefusesAsFailed()
+    {
+        var s = Connected();
+        s.Run("tap readFromDeviceConfigButton", "wait 5", "tap changeConfigButton", "tap configBluetoothButton", "type configBluetoothReportTime_input 0", "back", "back");
+        s.Run("tap sendToDeviceConfigButton", "wait 5");
+        Assert.Contains("message: Envío completado con errores. | No se pudo enviar: BT", s.Run("show"));
+        Assert.Equal("60", s.Tracker.Sections["BT"]["rtime"]);
+        Assert.Contains(s.Tracker.Received, c => c.StartsWith("+FOTA_WIFI_SET"));
+    }
+
+    [Fact]
+    public void ExportThenImportBringsTheExportedValuesBack()
+    {
+        var s = Connected();
+        s.Run("tap importConfigButton");
+        Assert.Contains("message: No se encontró el archivo de configuración:", s.Run("show"));
+
+        s.Run("tap readFromDeviceConfigButton", "wait 5", "tap exportConfigButton");
+        Assert.True(File.Exists(Path.Combine(s.PhoneDir, "Download", "evvazo_config.json")));
+        s.Run("tap changeConfigButton", "tap configServerButton", "type configServerName_input otro.com", "back", "tap configWiFiButton", "type configWifiStaSsid_input otra", "back", "back");
+        s.Run("tap importConfigButton");
+        Assert.Contains("message: Configuración importada con éxito.", s.Run("show"));
+        Assert.Equal("gps.example.com", s.Get("configServerName_input"));
+        Assert.Equal("red1", s.Get("configWifiStaSsid_input"));
+    }
+
+    [Fact]
+    public void SlotSaveLoadExportAndDelete()
+    {
+        var s = Connected();
+        s.Run("tap readFromDeviceConfigButton", "wait 5", "type InputField flota", "tap SlotContainer_2/Guardar");
+        Assert.Equal("SLOT 2: flotagps.example.com - gps.example.com", s.Get("SlotContainer_2/Label"));
+        s.Run("tap changeConfigButton", "tap configAccButton", "type configAccSamplingTime_input 999", "back", "back");
+        s.Run("tap SlotContainer_2/Cargar");
+        Assert.Equal("100", s.Get("configAccSamplingTime_input"));
+
+        s.Run("tap SlotContainer_2/Exportar");
+        Assert.True(File.Exists(Path.Combine(s.PhoneDir, "Download", "slot2.cfg")));
+        s.Run("tap SlotContainer_2/Borrar");
+        Assert.Equal("SLOT 2: Vacío", s.Get("SlotContainer_2/Label"));
+        Assert.False(File.Exists(Path.Combine(s.PhoneDir, "files", "Configs", "slot2.cfg")));
+    }
+}
