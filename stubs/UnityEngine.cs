@@ -305,7 +305,7 @@ namespace UnityEngine
 
     public class Transform : Component, IEnumerable
     {
-        internal Transform parent;
+        public Transform parent { get; internal set; }
         internal List<Transform> children = new List<Transform>();
         public Vector3 position;
 
