@@ -4,19 +4,12 @@ using Xunit;
 
 public class DataAndSettingsTests
 {
-    static Session Connected()
-    {
-        var s = new Session();
-        s.Connect("EVVAZO WM2 865432101234567");
-        return s;
-    }
-
     static float Number(string text) => float.Parse(text.Substring(text.LastIndexOf(' ') + 1), CultureInfo.InvariantCulture);
 
     [Fact]
     public void DataScreensShowTheDeviceReadings()
     {
-        var s = Connected();
+        var s = Session.ConnectedTo("EVVAZO WM2 865432101234567");
         s.Tracker.Outputs[0] = '1';
         s.Run("tap showDataButton", "tap showBasDataButton", "wait 2");
         Assert.Equal("IMEI: 865432101234567", s.Get("Bas_imei_text"));
@@ -52,7 +45,7 @@ public class DataAndSettingsTests
     [InlineData("configFotaWifiButton", "configFotaWifi", "configFotaWifiPath_input", "/fw/nuevo.bin", "FOTA_WIFI", "path")]
     public void SettingsScreenSendsWhatWasTypedAndAReadBringsItBack(string open, string screen, string field, string value, string section, string key)
     {
-        var s = Connected();
+        var s = Session.ConnectedTo("EVVAZO WM2 865432101234567");
         s.Run("tap changeConfigButton", "tap " + open, "tap " + screen + "ReadFromDevice_button", "wait 1");
         s.Run("type " + field + " " + value, "tap " + screen + "SendToDevice_button", "wait 1");
         Assert.Equal(value, s.Tracker.Sections[section][key]);
@@ -63,7 +56,7 @@ public class DataAndSettingsTests
     [Fact]
     public void WifiStationsAndApAreSentAndReadBackThroughTheChosenScreen()
     {
-        var s = Connected();
+        var s = Session.ConnectedTo("EVVAZO WM2 865432101234567");
         s.Run("tap changeConfigButton", "tap configWiFiButton", "pick configWifiChoose_dropdown 4", "tap configWifiReadFromDevice_button", "wait 1");
         Assert.Equal("red5", s.Get("configWifiSta5Ssid_input"));
         s.Run("type configWifiSta5Ssid_input taller", "check configWifiDhcp5_toggle off", "type configWifiSta5Ip4_input 20", "tap configWifiSendToDevice_button", "wait 1");
@@ -85,7 +78,7 @@ public class DataAndSettingsTests
     [Fact]
     public void OutputsAreSentAndReadAllThreeInTurn()
     {
-        var s = Connected();
+        var s = Session.ConnectedTo("EVVAZO WM2 865432101234567");
         s.Run("tap changeConfigButton", "tap configOutputsButton", "tap configOutputsReadFromDevice_button", "wait 2");
         Assert.Contains("message: Salidas leídas con éxito.", s.Run("show"));
         s.Run("type configOutput3SecOff_input 12", "pick configOutput2Mode_dropdown 2", "tap configOutputsSendToDevice_button", "wait 2");
@@ -100,7 +93,7 @@ public class DataAndSettingsTests
     [Fact]
     public void EmptyOrOutOfRangeFieldShowsTheValidatorMessageAndSendsNothing()
     {
-        var s = Connected();
+        var s = Session.ConnectedTo("EVVAZO WM2 865432101234567");
         s.Run("tap changeConfigButton", "tap configServerButton", "type configServerName_input  ", "type configServerPort_input 70000", "tap configServerSendToDevice_button");
         string shown = s.Run("show");
         Assert.Contains("message: Servidor no puede estar vacío. | Puerto debe estar entre 1 y 65535.", shown);
@@ -112,7 +105,7 @@ public class DataAndSettingsTests
     [Fact]
     public void MissingKeyInAReplyLeavesItsDefault()
     {
-        var s = Connected();
+        var s = Session.ConnectedTo("EVVAZO WM2 865432101234567");
         s.Tracker.Sections["SERVER"].Remove("port");
         s.Tracker.Sections["FOTA_GSM"].Remove("srv");
         s.Run("tap changeConfigButton", "tap configServerButton", "tap configServerReadFromDevice_button", "wait 1");
@@ -126,7 +119,7 @@ public class DataAndSettingsTests
     [Fact]
     public void PasswordChangeWorksAndTheOldPasswordThenFails()
     {
-        var s = Connected();
+        var s = Session.ConnectedTo("EVVAZO WM2 865432101234567");
         s.Run("tap passwordChangeButton", "type oldPassword_input DEVICE_PASSWORD", "type newPassword_input Clave2024", "type repeatPassword_input Clave2024", "tap passwordChangeAcept_button", "wait 1");
         Assert.Contains("message: Cambio de contraseña con éxito. | +PASS_SET_OK;", s.Run("show"));
         Assert.Equal("Clave2024", s.Tracker.Password);

@@ -3,17 +3,10 @@ using Xunit;
 
 public class IdrTests
 {
-    static Session Connected()
-    {
-        var s = new Session();
-        s.Connect("EVVAZO IDR 0001");
-        return s;
-    }
-
     [Fact]
     public void ImeiIsReadCheckedScannedAndSent()
     {
-        var s = Connected();
+        var s = Session.ConnectedTo("EVVAZO IDR 0001");
         s.Run("tap idrConfigImeiButton", "tap idrImeiRead_button", "wait 1");
         Assert.Equal("000000000000000", s.Get("idrImei_input"));
 
@@ -32,7 +25,7 @@ public class IdrTests
     [Fact]
     public void TimesAreSentThenReadBackAndAnOutOfRangeTimeIsRefused()
     {
-        var s = Connected();
+        var s = Session.ConnectedTo("EVVAZO IDR 0001");
         s.Run("tap idrConfigTimesButton", "type idrResendTime_input 9", "type idrGraceTime_input 30", "tap idrTimesSend_button");
         Assert.Contains("message: Tiempo de reenvío debe estar entre 10 y 86400.", s.Run("show"));
         Assert.Empty(s.Idr.Received);
@@ -50,7 +43,7 @@ public class IdrTests
     [Fact]
     public void WifiIsSetTurnedOnAndOff()
     {
-        var s = Connected();
+        var s = Session.ConnectedTo("EVVAZO IDR 0001");
         s.Run("tap idrConfigWifiButton", "type idrWifiSsid_input oficina", "type idrWifiPassword_input clave", "tap idrWifiSend_button", "wait 1");
         Assert.Contains("message: WiFi configurado con éxito. | WIFI_OK", s.Run("show"));
         Assert.Equal("oficina,clave", s.Idr.Values["WIFI"]);

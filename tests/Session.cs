@@ -32,4 +32,11 @@ public class Session
     public string Get(string name) => Run("get " + name).Split('\n').First(l => l.StartsWith(name + " = ")).Substring(name.Length + 3);
 
     public string Connect(string device) => Run("wait 1", "tap " + device, "wait 1");
+
+    public static Session ConnectedTo(string device)
+    {
+        var s = new Session();
+        s.Connect(device);
+        return s;
+    }
 }

@@ -3,17 +3,10 @@ using Xunit;
 
 public class WhitelistAndCommandsTests
 {
-    static Session Connected()
-    {
-        var s = new Session();
-        s.Connect("EVVAZO WM2 865432101234567");
-        return s;
-    }
-
     [Fact]
     public void WhitelistScreenListsTheDeviceListsAndAddAndRemoveChangeWhatItHolds()
     {
-        var s = Connected();
+        var s = Session.ConnectedTo("EVVAZO WM2 865432101234567");
         s.Run("tap changeConfigButton", "tap configWhiteListButton", "wait 10");
         Assert.Equal("C4:DE:E2:20:00:01", s.Get("whitelistContent"));
         Assert.Equal("C4:DE:E2:20:00:01 | F0:13:C3:7A:9B:2E", s.Get("detectedListContent"));
@@ -30,7 +23,7 @@ public class WhitelistAndCommandsTests
     [Fact]
     public void AgnssGpsButtonFillsThePhonePositionOrWarnsWithoutIt()
     {
-        var s = Connected();
+        var s = Session.ConnectedTo("EVVAZO WM2 865432101234567");
         s.Run("tap changeConfigButton", "tap configAGNSSButton", "tap configAGNSSGpsButton");
         Assert.Contains("message: GPS no disponible. | Verificá que la ubicación esté activada.", s.Run("show"));
         Assert.Equal("", s.Get("configAGNSSLat_input"));
@@ -38,7 +31,7 @@ public class WhitelistAndCommandsTests
         Environment.SetEnvironmentVariable("EVVAZO_PHONE_LOCATION", "-31.5,-64.25");
         try
         {
-            s = Connected();
+            s = Session.ConnectedTo("EVVAZO WM2 865432101234567");
             s.Run("tap changeConfigButton", "tap configAGNSSButton", "tap configAGNSSGpsButton");
         }
         finally
@@ -53,7 +46,7 @@ public class WhitelistAndCommandsTests
     [Fact]
     public void CommandButtonsGetTheirRepliesAndTheTypedCommandShowsTheDevicesReply()
     {
-        var s = Connected();
+        var s = Session.ConnectedTo("EVVAZO WM2 865432101234567");
         s.Run("tap realTimeOpButton", "tap commandActivateOut3Button", "wait 1");
         Assert.Contains("message: Cambio de estado de salida con éxito. | +OUTPUT_SET_OK;", s.Run("show"));
         Assert.Equal("001", new string(s.Tracker.Outputs));
@@ -71,14 +64,14 @@ public class WhitelistAndCommandsTests
     [Fact]
     public void ResetMcuAndFactoryResetEndTheConnectionAfterTheirMessage()
     {
-        var s = Connected();
+        var s = Session.ConnectedTo("EVVAZO WM2 865432101234567");
         s.Run("tap realTimeOpButton", "tap commandResetMcuButton", "wait 1");
         Assert.Contains("message: Reinicio aplicado con éxito. |  La app se reiniciará. | +RESET_ESP_OK;", s.Run("show"));
         Assert.True(s.Tracker.Connected);
         s.Run("wait 3");
         Assert.False(s.Tracker.Connected);
 
-        s = Connected();
+        s = Session.ConnectedTo("EVVAZO WM2 865432101234567");
         s.Tracker.Sections["SERVER"]["srv"] = "cambiado.com";
         s.Run("tap realTimeOpButton", "tap commandFactoryResetButton", "wait 4");
         Assert.False(s.Tracker.Connected);

@@ -3,17 +3,10 @@ using Xunit;
 
 public class WholeConfigurationTests
 {
-    static Session Connected()
-    {
-        var s = new Session();
-        s.Connect("EVVAZO WM2 865432101234567");
-        return s;
-    }
-
     [Fact]
     public void ReadAllFillsEveryScreenAndReportsSuccess()
     {
-        var s = Connected();
+        var s = Session.ConnectedTo("EVVAZO WM2 865432101234567");
         s.Tracker.Sections["SERVICE"]["apn"] = "apn.leida";
         s.Tracker.Sections["WIFI_6"]["ssid"] = "sexta";
         s.Tracker.Sections["OUTPUT_3"]["tr_on"] = "77";
@@ -32,7 +25,7 @@ public class WholeConfigurationTests
     [Fact]
     public void ReadAllListsAStepWithoutReplyAsFailed()
     {
-        var s = Connected();
+        var s = Session.ConnectedTo("EVVAZO WM2 865432101234567");
         s.Tracker.Sections.Remove("FOTA_GSM");
         s.Run("tap readFromDeviceConfigButton", "wait 12");
         Assert.Contains("message: Lectura completada con errores. | No se pudo obtener: FOTA GSM", s.Run("show"));
@@ -42,7 +35,7 @@ public class WholeConfigurationTests
     [Fact]
     public void SendAllLeavesTheDeviceHoldingTheChangedFields()
     {
-        var s = Connected();
+        var s = Session.ConnectedTo("EVVAZO WM2 865432101234567");
         s.Run("tap readFromDeviceConfigButton", "wait 5", "tap changeConfigButton");
         s.Run("tap configDeviceButton", "type configDeviceIgnOnTime_input 30", "back");
         s.Run("tap configWiFiButton", "pick configWifiChoose_dropdown 1", "type configWifiSta2Ssid_input segunda", "back");
@@ -60,7 +53,7 @@ public class WholeConfigurationTests
     [Fact]
     public void SendAllListsASectionItsScreenRefusesAsFailed()
     {
-        var s = Connected();
+        var s = Session.ConnectedTo("EVVAZO WM2 865432101234567");
         s.Run("tap readFromDeviceConfigButton", "wait 5", "tap changeConfigButton", "tap configBluetoothButton", "type configBluetoothReportTime_input 0", "back", "back");
         s.Run("tap sendToDeviceConfigButton", "wait 5");
         Assert.Contains("message: Envío completado con errores. | No se pudo enviar: BT", s.Run("show"));
@@ -71,7 +64,7 @@ public class WholeConfigurationTests
     [Fact]
     public void ExportThenImportBringsTheExportedValuesBack()
     {
-        var s = Connected();
+        var s = Session.ConnectedTo("EVVAZO WM2 865432101234567");
         s.Run("tap importConfigButton");
         Assert.Contains("message: No se encontró el archivo de configuración:", s.Run("show"));
 
@@ -87,7 +80,7 @@ public class WholeConfigurationTests
     [Fact]
     public void SlotSaveLoadExportAndDelete()
     {
-        var s = Connected();
+        var s = Session.ConnectedTo("EVVAZO WM2 865432101234567");
         s.Run("tap readFromDeviceConfigButton", "wait 5", "type InputField flota", "tap SlotContainer_2/Guardar");
         Assert.Equal("SLOT 2: flotagps.example.com - gps.example.com", s.Get("SlotContainer_2/Label"));
         s.Run("tap changeConfigButton", "tap configAccButton", "type configAccSamplingTime_input 999", "back", "back");
