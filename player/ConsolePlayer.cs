@@ -44,7 +44,11 @@ public class ConsolePlayer
             object value = null;
             if (screens.TryGetValue(name, out var screen))
             {
-                if (Regex.IsMatch(name, "^ConfigWifi(Sta\\d|Ap)Menu_canvas$")) screen.transform.SetParent(screens["ConfigWifiMenu_canvas"].transform);
+                if (Regex.IsMatch(name, "^ConfigWifi(Sta\\d|Ap)Menu_canvas$"))
+                {
+                    screen.transform.SetParent(screens["ConfigWifiMenu_canvas"].transform);
+                    screen.SetActive(name == "ConfigWifiSta1Menu_canvas");
+                }
                 else section = screen;
                 value = screen;
             }

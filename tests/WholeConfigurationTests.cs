@@ -20,6 +20,10 @@ public class WholeConfigurationTests
         Assert.Equal("77", s.Get("configOutput3TrOn_input"));
         Assert.Equal("-34.603722", s.Get("configAGNSSLat_input"));
         Assert.Equal("C4:DE:E2:20:00:01 | AA:BB:CC:DD:EE:FF", s.Get("whitelistContent"));
+        s.Run("tap changeConfigButton", "tap configWiFiButton");
+        string shown = s.Run("show");
+        Assert.Contains("screen: ConfigWifiSta1Menu_canvas", shown);
+        Assert.DoesNotContain("screen: ConfigWifiApMenu_canvas", shown);
     }
 
     [Fact]
