@@ -56,10 +56,7 @@ namespace UnityEngine.UI
 
     public class Image : Graphic { }
 
-    public class Selectable : MonoBehaviour
-    {
-        public bool interactable = true;
-    }
+    public class Selectable : MonoBehaviour { }
 
     public class Button : Selectable
     {

@@ -91,7 +91,6 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public new string name { get => gameObject.name; set => gameObject.name = value; }
     }
 
     public class Behaviour : Component
@@ -309,8 +308,6 @@ namespace UnityEngine
         internal List<Transform> children = new List<Transform>();
         public Vector3 position;
 
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public Transform Find(string childName) => children.FirstOrDefault(c => c.gameObject.name == childName);
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 

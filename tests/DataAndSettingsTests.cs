@@ -30,6 +30,10 @@ public class DataAndSettingsTests
         Assert.Equal("3 points", s.Get("graphPlotter"));
         float now = Number(s.Get("Tmp_temperature_text")), max = Number(s.Get("Tmp_temperature_max_text")), min = Number(s.Get("Tmp_temperature_min_text"));
         Assert.True(min <= now && now <= max && min < max);
+        var plot = UnityEngine.PlayerLoop.Objects.Single(o => o.name == "graphPlotter").GetComponent<UnityEngine.LineRenderer>();
+        var ys = Enumerable.Range(0, 3).Select(i => plot.GetPosition(i).y).ToList();
+        Assert.Equal(new[] { -150f, 150f }, new[] { ys.Min(), ys.Max() });
+        Assert.True(plot.GetPosition(0).x == -300f && plot.GetPosition(2).x == 300f);
     }
 
     [Theory]
