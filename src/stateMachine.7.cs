@@ -65,13 +65,14 @@ public partial class stateMachine : MonoBehaviour
             ShowMessage(failedText + string.Join(", ", failed.ToArray()), UITheme.Warning, 6f);
     }
 
-    // Envía un comando y espera hasta timeOut segundos la respuesta, que pasa por ProcesarDato
+    // Envía un comando y espera hasta timeOut segundos la respuesta, que pasa por ProcesarDato.
+    // La respuesta a la consulta +BAS_DATA del menú principal no es la de este comando.
     public IEnumerator SendAndWait(string command, float timeOut = 8f)
     {
         string reply = null;
         SubscribeToMessages(dato =>
         {
-            if (reply == null)
+            if (reply == null && !dato.StartsWith("+BAS_DATA"))
                 reply = dato;
         });
         SendMessageToDevice(command);

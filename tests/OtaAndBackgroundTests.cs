@@ -12,7 +12,10 @@ public class OtaAndBackgroundTests
         byte[] firmware = Enumerable.Range(0, 1000).Select(i => (byte)(i * 7)).ToArray();
         File.WriteAllBytes(Path.Combine(s.PhoneDir, "Download", "wm2_1.5.0.bin"), firmware);
         s.Connect("EVVAZO WM2 865432101234567");
-        s.Run("tap otaUpdateButton", "tap wm2_1.5.0.bin");
+        // The file is picked while the reply to the main menu's +BAS_DATA poll is on its way
+        s.Run("tap otaUpdateButton");
+        while (!s.Tracker.Received.Contains("+BAS_DATA;")) PlayerLoop.Frame();
+        s.Run("tap wm2_1.5.0.bin");
         Assert.StartsWith("Actualizando firmware | Enviando ", s.Get("OTAProgress"));
         s.Run("wait 2");
         Assert.Contains("message: Firmware actualizado con éxito.", s.Run("show"));
