@@ -846,20 +846,7 @@ public partial class stateMachine : MonoBehaviour
         {
             configOutputsSendToDevice_button.onClick.AddListener(() =>
             {
-                var v = new FieldValidator(messageCanvasGo);
-                v.IntRange(configOutput1TrOn_input, "Salida 1 Trigger ON", 0, 65535);
-                v.IntRange(configOutput1TrOff_input, "Salida 1 Trigger OFF", 0, 65535);
-                v.IntRange(configOutput1SecOn_input, "Salida 1 Seg ON", 0, 255);
-                v.IntRange(configOutput1SecOff_input, "Salida 1 Seg OFF", 0, 255);
-                v.IntRange(configOutput2TrOn_input, "Salida 2 Trigger ON", 0, 65535);
-                v.IntRange(configOutput2TrOff_input, "Salida 2 Trigger OFF", 0, 65535);
-                v.IntRange(configOutput2SecOn_input, "Salida 2 Seg ON", 0, 255);
-                v.IntRange(configOutput2SecOff_input, "Salida 2 Seg OFF", 0, 255);
-                v.IntRange(configOutput3TrOn_input, "Salida 3 Trigger ON", 0, 65535);
-                v.IntRange(configOutput3TrOff_input, "Salida 3 Trigger OFF", 0, 65535);
-                v.IntRange(configOutput3SecOn_input, "Salida 3 Seg ON", 0, 255);
-                v.IntRange(configOutput3SecOff_input, "Salida 3 Seg OFF", 0, 255);
-                if (!v.IsValid(this)) return;
+                if (!OutputsFieldsValid()) return;
 
                 StartCoroutine(SendAllOutputs());
             });
@@ -1189,5 +1176,24 @@ public partial class stateMachine : MonoBehaviour
 
 
 
+    }
+
+    // Controles del botón de envío de la pantalla de salidas, también para el envío de toda la configuración
+    private bool OutputsFieldsValid()
+    {
+        var v = new FieldValidator(messageCanvasGo);
+        v.IntRange(configOutput1TrOn_input, "Salida 1 Trigger ON", 0, 65535);
+        v.IntRange(configOutput1TrOff_input, "Salida 1 Trigger OFF", 0, 65535);
+        v.IntRange(configOutput1SecOn_input, "Salida 1 Seg ON", 0, 255);
+        v.IntRange(configOutput1SecOff_input, "Salida 1 Seg OFF", 0, 255);
+        v.IntRange(configOutput2TrOn_input, "Salida 2 Trigger ON", 0, 65535);
+        v.IntRange(configOutput2TrOff_input, "Salida 2 Trigger OFF", 0, 65535);
+        v.IntRange(configOutput2SecOn_input, "Salida 2 Seg ON", 0, 255);
+        v.IntRange(configOutput2SecOff_input, "Salida 2 Seg OFF", 0, 255);
+        v.IntRange(configOutput3TrOn_input, "Salida 3 Trigger ON", 0, 65535);
+        v.IntRange(configOutput3TrOff_input, "Salida 3 Trigger OFF", 0, 65535);
+        v.IntRange(configOutput3SecOn_input, "Salida 3 Seg ON", 0, 255);
+        v.IntRange(configOutput3SecOff_input, "Salida 3 Seg OFF", 0, 255);
+        return v.IsValid(this);
     }
 }

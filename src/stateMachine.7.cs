@@ -99,6 +99,12 @@ public partial class stateMachine : MonoBehaviour
             if (!_gettingDataWaitingResponse)
                 return;
             ProcesarDato(dato);
+            // Con la contraseña incorrecta el paso no se leyó: vence su tiempo en el próximo frame
+            if (dato.Contains("+PASSWORD_ERROR;"))
+            {
+                Elapsed = 8f;
+                return;
+            }
             _gettingDataWaitingResponse = false;
             commandIndex += 1;
         });
@@ -134,7 +140,11 @@ public partial class stateMachine : MonoBehaviour
         for (int i = 1; i <= 3; i++)
         {
             int output = i;
-            steps.Add(new KeyValuePair<string, Action>("OUTPUT " + i, () => SendMessageToDevice(OutputSetCommand(output))));
+            steps.Add(new KeyValuePair<string, Action>("OUTPUT " + i, () =>
+            {
+                if (OutputsFieldsValid())
+                    SendMessageToDevice(OutputSetCommand(output));
+            }));
         }
 
         var failed = new List<string>();

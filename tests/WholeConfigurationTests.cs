@@ -37,6 +37,16 @@ public class WholeConfigurationTests
     }
 
     [Fact]
+    public void ReadAllWithAWrongPasswordListsEveryStepAsNotRead()
+    {
+        var s = Session.ConnectedTo("EVVAZO WM2 865432101234567");
+        s.Run("type devicePasswordText WRONG", "tap readFromDeviceConfigButton", "wait 5");
+        string shown = s.Run("show");
+        Assert.Contains("message: Contraseña del dispositivo incorrecta.", shown);
+        Assert.Contains("message: Lectura completada con errores. | No se pudo obtener: SERVER, SERVICE, DEVICE, ACC, CAN, 1W, BT, WL, WIFI 1", shown);
+    }
+
+    [Fact]
     public void SendAllLeavesTheDeviceHoldingTheChangedFields()
     {
         var s = Session.ConnectedTo("EVVAZO WM2 865432101234567");
@@ -58,10 +68,12 @@ public class WholeConfigurationTests
     public void SendAllListsASectionItsScreenRefusesAsFailed()
     {
         var s = Session.ConnectedTo("EVVAZO WM2 865432101234567");
-        s.Run("tap readFromDeviceConfigButton", "wait 5", "tap changeConfigButton", "tap configBluetoothButton", "type configBluetoothReportTime_input 0", "back", "back");
+        s.Run("tap readFromDeviceConfigButton", "wait 5", "tap changeConfigButton", "tap configBluetoothButton", "type configBluetoothReportTime_input 0", "back");
+        s.Run("tap configOutputsButton", "type configOutput3SecOff_input 300", "back", "back");
         s.Run("tap sendToDeviceConfigButton", "wait 5");
-        Assert.Contains("message: Envío completado con errores. | No se pudo enviar: BT", s.Run("show"));
+        Assert.Contains("message: Envío completado con errores. | No se pudo enviar: BT, OUTPUT 1, OUTPUT 2, OUTPUT 3", s.Run("show"));
         Assert.Equal("60", s.Tracker.Sections["BT"]["rtime"]);
+        Assert.Equal("5", s.Tracker.Sections["OUTPUT_3"]["secOff"]);
         Assert.Contains(s.Tracker.Received, c => c.StartsWith("+FOTA_WIFI_SET"));
     }
 
