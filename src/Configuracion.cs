@@ -12,4 +12,9 @@ public class Configuracion
     public wifi_cfg_ap_t wifi_ap;
     public one_wire_cfg_t one_wire;
     public bluetooth_cfg_t bluetooth;
+    // Solo los guarda el archivo exportado; SlotSystem no los copia
+    public agnss_cfg_t agnss;
+    public fota_gsm_cfg_t fota_gsm;
+    public fota_wifi_cfg_t fota_wifi;
+    public output_cfg_t[] outputs;
 }

@@ -44,7 +44,11 @@ public partial class stateMachine : MonoBehaviour
             wifi_sta = new[] { last_wifi_sta1_cfg, last_wifi_sta2_cfg, last_wifi_sta3_cfg, last_wifi_sta4_cfg, last_wifi_sta5_cfg, last_wifi_sta6_cfg },
             wifi_ap = last_wifi_ap_cfg,
             one_wire = last_one_wire_cfg,
-            bluetooth = last_bluetooth_cfg
+            bluetooth = last_bluetooth_cfg,
+            agnss = last_agnss_cfg,
+            fota_gsm = last_fota_gsm_cfg,
+            fota_wifi = last_fota_wifi_cfg,
+            outputs = new[] { last_output1_cfg, last_output2_cfg, last_output3_cfg }
         };
     }
 
@@ -263,7 +267,7 @@ public partial class stateMachine : MonoBehaviour
             return;
         }
         Configuracion cfg = JsonUtility.FromJson<Configuracion>(File.ReadAllText(ConfigFilePath));
-        ApplyLoadedConfig(cfg.server, cfg.service, cfg.device, cfg.acc, cfg.fms_cfg, cfg.wifi_sta, cfg.wifi_ap, cfg.one_wire, cfg.bluetooth, null, null, null, null);
+        ApplyLoadedConfig(cfg.server, cfg.service, cfg.device, cfg.acc, cfg.fms_cfg, cfg.wifi_sta, cfg.wifi_ap, cfg.one_wire, cfg.bluetooth, cfg.agnss, cfg.fota_gsm, cfg.fota_wifi, cfg.outputs);
         ShowMessage("Configuración importada con éxito.", UITheme.Success, 3f);
     }
 

@@ -86,11 +86,16 @@ public class WholeConfigurationTests
 
         s.Run("tap readFromDeviceConfigButton", "wait 5", "tap exportConfigButton");
         Assert.True(File.Exists(Path.Combine(s.PhoneDir, "Download", "evvazo_config.json")));
-        s.Run("tap changeConfigButton", "tap configServerButton", "type configServerName_input otro.com", "back", "tap configWiFiButton", "type configWifiStaSsid_input otra", "back", "back");
+        s.Run("tap changeConfigButton", "tap configServerButton", "type configServerName_input otro.com", "back", "tap configWiFiButton", "type configWifiStaSsid_input otra", "back");
+        s.Run("tap configAGNSSButton", "type configAGNSSServer_input otro.agnss", "back", "tap configFotaWifiButton", "type configFotaWifiPath_input /otro.bin", "back");
+        s.Run("tap configOutputsButton", "type configOutput2TrOn_input 1234", "back", "back");
         s.Run("tap importConfigButton");
         Assert.Contains("message: Configuración importada con éxito.", s.Run("show"));
         Assert.Equal("gps.example.com", s.Get("configServerName_input"));
         Assert.Equal("red1", s.Get("configWifiStaSsid_input"));
+        Assert.Equal("agnss.example.com", s.Get("configAGNSSServer_input"));
+        Assert.Equal("/fw/wm2.bin", s.Get("configFotaWifiPath_input"));
+        Assert.Equal("0", s.Get("configOutput2TrOn_input"));
     }
 
     [Fact]
