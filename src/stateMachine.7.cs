@@ -98,9 +98,10 @@ public partial class stateMachine : MonoBehaviour
         _gettingDataWaitingResponse = false;
         commandIndex = 0;
         _mainMenuState = MainMenuStates.GettingData;
+        // La respuesta a la consulta +BAS_DATA del menú principal no es la de un paso
         SubscribeToMessages(dato =>
         {
-            if (!_gettingDataWaitingResponse)
+            if (!_gettingDataWaitingResponse || dato.StartsWith("+BAS_DATA"))
                 return;
             ProcesarDato(dato);
             // Con la contraseña incorrecta el paso no se leyó: vence su tiempo en el próximo frame

@@ -1,4 +1,5 @@
 using System.IO;
+using UnityEngine;
 using Xunit;
 
 public class WholeConfigurationTests
@@ -11,6 +12,8 @@ public class WholeConfigurationTests
         s.Tracker.Sections["WIFI_6"]["ssid"] = "sexta";
         s.Tracker.Sections["OUTPUT_3"]["tr_on"] = "77";
         s.Tracker.Whitelist.Add("AA:BB:CC:DD:EE:FF");
+        // Read all is tapped while the reply to the main menu's +BAS_DATA poll is on its way
+        while (!s.Tracker.Received.Contains("+BAS_DATA;")) PlayerLoop.Frame();
         s.Run("tap readFromDeviceConfigButton", "wait 1");
         Assert.StartsWith("Leyendo ", s.Get("ProgressText"));
         s.Run("wait 4");
