@@ -16,7 +16,7 @@ public struct bas_data_t
 [System.Serializable]
 public struct fms_data_t
 {
-    public float el, et, op, map, rpm, sp, acc, fl, tfc, odo, lh, kml, lr;
+    public float el, et, op, map, rpm, sp, ert, acc, fl, tfc, odo, lh, kml, lr;
 }
 
 [System.Serializable]

@@ -8,6 +8,9 @@ public class FieldValidator
 {
     private static readonly Color errorFieldColor = new Color(0.4f, 0.05f, 0.05f, 0.9f);
     private static readonly float errorHighlightDuration = 3f;
+    // Color original de cada campo resaltado y cuántos resaltados tiene en curso
+    private static readonly Dictionary<Image, Color> originalColors = new Dictionary<Image, Color>();
+    private static readonly Dictionary<Image, int> activeHighlights = new Dictionary<Image, int>();
 
     private GameObject messageCanvasPrefab;
     private List<string> errors = new List<string>();
@@ -175,9 +178,15 @@ public class FieldValidator
     {
         var bg = field.GetComponent<Image>();
         if (bg == null) yield break;
-        Color originalColor = bg.color;
+        if (!originalColors.ContainsKey(bg))
+            originalColors[bg] = bg.color;
+        activeHighlights[bg] = activeHighlights.TryGetValue(bg, out int count) ? count + 1 : 1;
         bg.color = errorFieldColor;
         yield return new WaitForSeconds(errorHighlightDuration);
-        bg.color = originalColor;
+        if (--activeHighlights[bg] > 0)
+            yield break;
+        bg.color = originalColors[bg];
+        originalColors.Remove(bg);
+        activeHighlights.Remove(bg);
     }
 }

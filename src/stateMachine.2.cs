@@ -25,7 +25,7 @@ public partial class stateMachine : MonoBehaviour
             _programState = ProgramStates.ScanDevices;
         }, (error) =>
         {
-
+            UpdateDebug("Error al inicializar BLE: " + error, scan_devices_screen_debug_text);
         });
 
         menuCanvases = new List<GameObject>();
@@ -367,7 +367,7 @@ public partial class stateMachine : MonoBehaviour
             last_acc_cfg.on = configAccMode_dropdown.GetComponent<DropdownConValor>().GetValorSeleccionado();
 
             ApplyCommand(
-                commandString: "+ACC_SET:a=" + last_acc_cfg.a.ToString() + ";d=" + last_acc_cfg.d.ToString() + ";t=" + last_acc_cfg.t.ToString() + ";t2=" + last_acc_cfg.t2.ToString() + ";on=" + last_acc_cfg.on.ToString() + ";cn=22;\n$$ENDBLE$$",
+                commandString: "+ACC_SET:a=" + last_acc_cfg.a.ToString(CultureInfo.InvariantCulture) + ";d=" + last_acc_cfg.d.ToString(CultureInfo.InvariantCulture) + ";t=" + last_acc_cfg.t.ToString() + ";t2=" + last_acc_cfg.t2.ToString() + ";on=" + last_acc_cfg.on.ToString() + ";cn=22;\n$$ENDBLE$$",
                 firstMessage: "Enviando comando, si no recibe confirmación vuelva a intentarlo.",
                 messageToApply: "+ACC_SET",
                 onMsgApplied: "Configuración aplicada con éxito.\n",

@@ -215,7 +215,7 @@ public partial class stateMachine : MonoBehaviour
                     Fms_map_text.text = "	Presión de múltiple de admisión [KPa]: " + last_fms_data.map.ToString();
                     Fms_rpm_text.text = "	RPM del motor [rev. por minuto]: " + last_fms_data.rpm.ToString();
                     Fms_speed_text.text = "	Velocidad del vehículo [Km/h]: " + last_fms_data.sp.ToString();
-                    Fms_engine_time_text.text = "	Tiempo de motor en marcha [m][s]: " + last_fms_data.et.ToString();
+                    Fms_engine_time_text.text = "	Tiempo de motor en marcha [m][s]: " + last_fms_data.ert.ToString();
                     Fms_acc_level_text.text = "	Posición del acelerador [%]: " + last_fms_data.acc.ToString();
                     Fms_fuel_level_text.text = "	Nivel de tanque de combustible [%]: " + last_fms_data.fl.ToString();
                     Fms_fuel_consumption_text.text = "	Combustible consumido [litros]: " + last_fms_data.tfc.ToString();

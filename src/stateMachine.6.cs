@@ -59,7 +59,7 @@ public partial class stateMachine : MonoBehaviour
             el = KvFloat(kv, "el"), et = KvFloat(kv, "et"), op = KvFloat(kv, "op"), map = KvFloat(kv, "map"),
             rpm = KvFloat(kv, "rpm"), sp = KvFloat(kv, "sp"), acc = KvFloat(kv, "acc"), fl = KvFloat(kv, "fl"),
             tfc = KvFloat(kv, "tfc"), odo = KvFloat(kv, "odo"), lh = KvFloat(kv, "lh"), kml = KvFloat(kv, "kml"),
-            lr = KvFloat(kv, "lr"),
+            lr = KvFloat(kv, "lr"), ert = KvFloat(kv, "ert"),
         };
     }
 

@@ -178,7 +178,7 @@ public class SimulatedTracker : SimulatedPeripheral
                 return "+FMS_DATA:" + Imei + ";" + Text(new Dictionary<string, string>
                 {
                     ["el"] = F(Math.Round(rpm / 40)), ["et"] = "88", ["op"] = "310", ["map"] = "101", ["rpm"] = F(rpm),
-                    ["sp"] = F(Math.Round(rpm / 30)), ["acc"] = F(Math.Round(rpm / 60)), ["fl"] = F(Math.Round(75 - t / 60, 1)),
+                    ["sp"] = F(Math.Round(rpm / 30)), ["ert"] = "5400", ["acc"] = F(Math.Round(rpm / 60)), ["fl"] = F(Math.Round(75 - t / 60, 1)),
                     ["tfc"] = F(Math.Round(1520.5 + t / 100, 2)), ["odo"] = F(Math.Round(48210 + t / 90, 1)),
                     ["lh"] = "6.2", ["kml"] = "9.8", ["lr"] = "0.4",
                 });

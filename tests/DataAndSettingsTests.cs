@@ -23,6 +23,7 @@ public class DataAndSettingsTests
 
         s.Run("back", "tap showFmsDataButton", "wait 2");
         Assert.Equal("\tPresión de aceite [KPa]: 310", s.Get("Fms_oil_presure_text"));
+        Assert.Equal("\tTiempo de motor en marcha [m][s]: 5400", s.Get("Fms_engine_time_text"));
         Assert.Equal("\tKm por litro [Km/litros]: 9.8", s.Get("Fms_fuel_rate_2_text"));
 
         s.Run("back", "tap showTmpDataButton", "wait 10");
@@ -55,6 +56,23 @@ public class DataAndSettingsTests
         Assert.Equal(value, s.Tracker.Sections[section][key]);
         s.Run("type " + field + " ", "tap " + screen + "ReadFromDevice_button", "wait 1");
         Assert.Equal(value, s.Get(field));
+    }
+
+    [Fact]
+    public void AccSlidersReachTheDeviceWithADecimalPointOnACommaLocale()
+    {
+        var s = Session.ConnectedTo("EVVAZO WM2 865432101234567");
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("es-ES");
+        try
+        {
+            s.Run("tap changeConfigButton", "tap configAccButton", "tap configAccReadFromDevice_button", "wait 1", "slide configAccTriggerValue_slider 2.5", "tap configAccSendToDevice_button", "wait 1");
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+        Assert.Equal("2.5", s.Tracker.Sections["ACC"]["a"]);
     }
 
     [Fact]
@@ -98,9 +116,14 @@ public class DataAndSettingsTests
     public void EmptyOrOutOfRangeFieldShowsTheValidatorMessageAndSendsNothing()
     {
         var s = Session.ConnectedTo("EVVAZO WM2 865432101234567");
+        var port = UnityEngine.PlayerLoop.Objects.Single(o => o.name == "configServerPort_input").GetComponent<UnityEngine.UI.Image>();
+        var color = port.color;
         s.Run("tap changeConfigButton", "tap configServerButton", "type configServerName_input  ", "type configServerPort_input 70000", "tap configServerSendToDevice_button");
         string shown = s.Run("show");
         Assert.Contains("message: Servidor no puede estar vacío. | Puerto debe estar entre 1 y 65535.", shown);
+        // A second refusal while the field is still marked leaves it back in its colour once both end
+        s.Run("tap configServerSendToDevice_button", "wait 4");
+        Assert.Equal(color, port.color);
         s.Run("back", "tap configWiFiButton", "type configWifiStaGw2_input 256", "tap configWifiSendToDevice_button", "wait 1");
         Assert.Contains("WiFi 1 Gateway octeto 2 debe estar entre 0 y 255.", s.Run("show"));
         Assert.DoesNotContain(s.Tracker.Received, c => c.Contains("_SET"));
