@@ -15,7 +15,7 @@ public class OTAUpdater : MonoBehaviour
     public void StartOTAUpdate()
     {
         sm = GetComponent<stateMachine>();
-        string downloadFolder = Application.persistentDataPath.Replace("/files", "/Download");
+        string downloadFolder = Path.Combine(Path.GetDirectoryName(Application.persistentDataPath), "Download");
         string[] files = Directory.Exists(downloadFolder) ? Directory.GetFiles(downloadFolder, "*.bin") : new string[0];
 
         modal = ModalBuilder.Create("OTAModal", 680, 700);

@@ -21,7 +21,7 @@ public class SlotSystem : MonoBehaviour
         sm = GetComponent<stateMachine>();
         configFolder = Path.Combine(Application.persistentDataPath, "Configs");
         Directory.CreateDirectory(configFolder);
-        downloadFolder = Path.Combine(Application.persistentDataPath.Replace("/files", "/Download"));
+        downloadFolder = Path.Combine(Path.GetDirectoryName(Application.persistentDataPath), "Download");
 
         for (int i = 0; i < numeroDeSlots; i++)
             slotNames.Add(string.Format("slot{0}.cfg", i));
@@ -89,7 +89,7 @@ public class SlotSystem : MonoBehaviour
             CrearBoton("Guardar", slotContainer.transform, new Vector2(-210, -30), delegate {
                 Configuracion cfgGuardado = new Configuracion
                 {
-                    nombre = string.IsNullOrWhiteSpace(inputField.text) ? "Config " + indice : inputField.text + cfgActual.server.Srv,
+                    nombre = string.IsNullOrWhiteSpace(inputField.text) ? "Config " + indice : inputField.text,
                     server = cfgActual.server,
                     service = cfgActual.service,
                     device = cfgActual.device,
@@ -108,7 +108,7 @@ public class SlotSystem : MonoBehaviour
                 if (File.Exists(path))
                 {
                     Configuracion cfgCargado = JsonUtility.FromJson<Configuracion>(File.ReadAllText(path));
-                    inputField.text = cfgCargado.nombre + " - " + cfgCargado.server.Srv;
+                    inputField.text = cfgCargado.nombre;
                     sm.ApplyLoadedConfig(cfgCargado.server, cfgCargado.service, cfgCargado.device, cfgCargado.acc, cfgCargado.fms_cfg, cfgCargado.wifi_sta, cfgCargado.wifi_ap, cfgCargado.one_wire, cfgCargado.bluetooth, null, null, null, null);
                 }
             });
@@ -117,6 +117,7 @@ public class SlotSystem : MonoBehaviour
                 if (File.Exists(path))
                 {
                     string exportPath = Path.Combine(downloadFolder, slotName);
+                    Directory.CreateDirectory(downloadFolder);
                     File.Copy(path, exportPath, true);
                 }
             });

@@ -21,7 +21,7 @@ public partial class stateMachine : MonoBehaviour
 
     private string ConfigFilePath
     {
-        get { return Path.Combine(Application.persistentDataPath.Replace("/files", "/Download"), "evvazo_config.json"); }
+        get { return Path.Combine(Path.GetDirectoryName(Application.persistentDataPath), "Download", "evvazo_config.json"); }
     }
 
     void LateUpdate()
@@ -244,7 +244,7 @@ public partial class stateMachine : MonoBehaviour
             last_fota_wifi_cfg = fotaWifi;
             ApplyFotaWifiToUI();
         }
-        if (outputs != null)
+        if (outputs != null && outputs.Length == 3)
         {
             last_output1_cfg = outputs[0];
             last_output2_cfg = outputs[1];
@@ -256,6 +256,7 @@ public partial class stateMachine : MonoBehaviour
     private void ExportConfigToFile()
     {
         Configuracion cfg = CurrentConfig();
+        Directory.CreateDirectory(Path.GetDirectoryName(ConfigFilePath));
         File.WriteAllText(ConfigFilePath, JsonUtility.ToJson(cfg, true));
         ShowMessage("Configuración exportada en:\n" + ConfigFilePath, UITheme.Success, 3f);
     }

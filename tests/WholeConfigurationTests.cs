@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -99,6 +100,12 @@ public class WholeConfigurationTests
         Assert.Equal("agnss.example.com", s.Get("configAGNSSServer_input"));
         Assert.Equal("/fw/wm2.bin", s.Get("configFotaWifiPath_input"));
         Assert.Equal("0", s.Get("configOutput2TrOn_input"));
+
+        // A file exported before it held the outputs: Unity reads the missing list as an empty one
+        string path = Path.Combine(s.PhoneDir, "Download", "evvazo_config.json");
+        File.WriteAllText(path, Regex.Replace(File.ReadAllText(path), "\"outputs\": \\[[^\\]]*\\]", "\"outputs\": []"));
+        s.Run("wait 4", "tap importConfigButton");
+        Assert.Contains("message: Configuración importada con éxito.", s.Run("show"));
     }
 
     [Fact]
@@ -106,11 +113,12 @@ public class WholeConfigurationTests
     {
         var s = Session.ConnectedTo("EVVAZO WM2 865432101234567");
         s.Run("tap readFromDeviceConfigButton", "wait 5", "type InputField flota", "tap SlotContainer_2/Guardar");
-        Assert.Equal("SLOT 2: flotagps.example.com - gps.example.com", s.Get("SlotContainer_2/Label"));
+        Assert.Equal("SLOT 2: flota - gps.example.com", s.Get("SlotContainer_2/Label"));
         s.Run("tap changeConfigButton", "tap configAccButton", "type configAccSamplingTime_input 999", "back", "back");
         s.Run("tap SlotContainer_2/Cargar");
         Assert.Equal("100", s.Get("configAccSamplingTime_input"));
 
+        Directory.Delete(Path.Combine(s.PhoneDir, "Download"), true);
         s.Run("tap SlotContainer_2/Exportar");
         Assert.True(File.Exists(Path.Combine(s.PhoneDir, "Download", "slot2.cfg")));
         s.Run("tap SlotContainer_2/Borrar");
