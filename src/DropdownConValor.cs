@@ -81,7 +81,7 @@ public class DropdownConValor : MonoBehaviour
     {
         EnsureInitialized();
 
-        if (dropdown == null)
+        if (dropdown == null || dropdown.value >= dropdown.options.Count)
             return "";
 
         return dropdown.options[dropdown.value].text;

@@ -89,6 +89,8 @@ public partial class stateMachine : MonoBehaviour
         }, (addr) =>
         {
             UpdateDebug("Desconectado de " + name, scan_devices_screen_debug_text);
+            connectedAddress = null;
+            _programState = ProgramStates.ScanDevices;
         });
     }
 
