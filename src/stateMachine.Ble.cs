@@ -11,7 +11,7 @@ public partial class stateMachine : MonoBehaviour
 {
     private float CommandTimeout = 0f;
     private float Elapsed = 0f;
-    private float Elapsed2 = 0f;
+    private float WhitelistElapsed = 0f;
     private int lastCanvasIndex = 0;
     private List<string> _gettingDataFailedSteps = new List<string>();
     private List<float> Tmp_temp_values = new List<float>();

@@ -13,7 +13,7 @@ public partial class stateMachine : MonoBehaviour
             SendMessageToDevice(commandString);
             return;
         }
-        GameObject mensaje = Instantiate(messageCanvasGo, new Vector2(0, 0), Quaternion.identity) as GameObject;
+        GameObject mensaje = Instantiate(messageCanvasGo, new Vector2(0, 0), Quaternion.identity);
 
         SendMessageToDevice(commandString);
         MessageCanvas messageCanvas = mensaje.GetComponent<MessageCanvas>();
@@ -23,8 +23,8 @@ public partial class stateMachine : MonoBehaviour
         SubscribeToMessages((dato) => {
             replied = true;
             messageCanvas.TimeOut = 0;
-            GameObject mensajee = Instantiate(messageCanvasGo, new Vector2(0, 0), Quaternion.identity) as GameObject;
-            MessageCanvas messageCanvasData = mensajee.GetComponent<MessageCanvas>();
+            GameObject mensajeRespuesta = Instantiate(messageCanvasGo, new Vector2(0, 0), Quaternion.identity);
+            MessageCanvas messageCanvasData = mensajeRespuesta.GetComponent<MessageCanvas>();
             messageCanvasData.TimeOut = 3;
             if (dato.Contains(messageToApply))
             {
@@ -40,7 +40,7 @@ public partial class stateMachine : MonoBehaviour
             }
             if (rebootApp)
             {
-                mensajee.AddComponent<OnDestroyCallback>().OnDestroyed = () =>
+                mensajeRespuesta.AddComponent<OnDestroyCallback>().OnDestroyed = () =>
                 {
                     DisconnectBLE();
                 };
@@ -286,21 +286,18 @@ public partial class stateMachine : MonoBehaviour
         }
         else if (dato.Contains("IMEI:") && !dato.Contains("IMEI_OK"))
         {
-            string data = dato.Replace("IMEI:", "").Trim();
-            idrImei_input.text = data;
+            idrImei_input.text = dato.Replace("IMEI:", "").Trim();
         }
         else if (dato.Contains("RESEND:") && !dato.Contains("RESEND_OK"))
         {
-            string data = dato.Replace("RESEND:", "").Trim();
-            idrResendTime_input.text = data;
+            idrResendTime_input.text = dato.Replace("RESEND:", "").Trim();
         }
         else if (dato.Contains("GRACE:") && !dato.Contains("GRACE_OK"))
         {
-            string data = dato.Replace("GRACE:", "").Trim();
-            idrGraceTime_input.text = data;
+            idrGraceTime_input.text = dato.Replace("GRACE:", "").Trim();
         }
         else if(dato.Contains("+PASSWORD_ERROR;")){
-            GameObject mensaje = Instantiate(messagePasswordErrorCanvasGo, new Vector2(0, 0), Quaternion.identity) as GameObject;
+            Instantiate(messagePasswordErrorCanvasGo, new Vector2(0, 0), Quaternion.identity);
         }
     }
 

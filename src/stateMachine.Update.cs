@@ -281,16 +281,16 @@ public partial class stateMachine : MonoBehaviour
             case ProgramStates.WhiteListConfig:
                 ShowOnlyCanvas(ConfigWhitelistMenu_canvas);
                 Elapsed += Time.deltaTime;
-                Elapsed2 += Time.deltaTime;
+                WhitelistElapsed += Time.deltaTime;
                 if (Elapsed >= 10f)
                 {
                     RequestDetectedDevices();
                     Elapsed = 0f;
                 }
-                if (Elapsed2 >= 5f)
+                if (WhitelistElapsed >= 5f)
                 {
                     RequestWhitelist();
-                    Elapsed2 = 0f;
+                    WhitelistElapsed = 0f;
                 }
                 SubscribeToMessages(dato =>
                 {
